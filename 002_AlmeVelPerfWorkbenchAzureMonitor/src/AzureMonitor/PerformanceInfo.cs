@@ -1,0 +1,26 @@
+using System;
+
+namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonitor
+{
+    /// <summary>
+    /// One sample: the time it was taken and its value.
+    /// </summary>
+    public class PerformanceInfo
+    {
+
+        private DateTime sampleTime;
+
+        public DateTime Time
+        {
+            get { return sampleTime; }
+            set { sampleTime = value; }
+        }
+        private double category;
+
+        public double Value
+        {
+            get { return category; }
+            set { category = value; }
+        }
+    }
+}
