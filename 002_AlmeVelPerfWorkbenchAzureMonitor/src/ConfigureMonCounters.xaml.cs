@@ -137,9 +137,8 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
                 // file is ignored.
                 while (!String.IsNullOrEmpty(readline))
                 {
-                    // Drops the first character, which is the opening quote that export writes.
-                    // The closing quote stays in the string passed on.
-                    PerfCounter pc = PerfCounter.GetCounterFromString(null, readline.Substring(1, readline.Length - 1));
+                    // Drops the quotes that export writes around each counter.
+                    PerfCounter pc = PerfCounter.GetCounterFromString(null, readline.Trim('"'));
                     // Contains relies on PerfCounter equality to skip counters that are already in
                     // the list.
                     if (!SelectedCounters.Contains(pc))
@@ -176,8 +175,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
 
                 foreach (PerfCounter pc in SelectedCounters)
                 {
-                    // Each counter goes on its own line wrapped in quotes. Import strips only the
-                    // leading quote.
+                    // Each counter goes on its own line wrapped in quotes, which import strips.
                     csv.AppendLine("\"" + pc.ToString() + "\"");
                 }
 

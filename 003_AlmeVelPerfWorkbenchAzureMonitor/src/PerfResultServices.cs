@@ -118,13 +118,15 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib
         /// </summary>
         public static PerfResultDataSource Instance
         {
-            // Created on first use with no locking; the constructor reads account settings from
-            // the configured application context.
+            // Created on first use (at Connect) with no locking; the constructor reads account
+            // settings from the configured application context. The CSV exporter is subscribed
+            // here, so it hears the first fetch.
             get
             {
                 if (null == instance)
                 {
                     instance = new PerfResultDataSource();
+                    instance.Subscribe(result.CSVExport.ExportCSV);
                 }
                 return instance;
             }

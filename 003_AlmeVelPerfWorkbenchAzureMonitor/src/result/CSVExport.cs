@@ -13,6 +13,14 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib.result
     {
         public static CSVExport ExportCSV = new CSVExport();
 
+        /// <summary>
+        /// Makes ExportCSV be built exactly at its first use, in PerfResultDataSource.Instance once
+        /// the data source exists, rather than whenever the runtime chooses.
+        /// </summary>
+        static CSVExport()
+        {
+        }
+
         public CSVExport()
         {
             PerfResultDataSource.Instance.Subscribe(this);

@@ -1,0 +1,227 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using AlmeVel.PerfWorkbench.Azure.Monitor;
+using AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonitor;
+using AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib;
+using AlmeVel.PerfWorkbench.Azure.Monitor.CommandLib;
+using AlmeVel.PerfWorkbench.Azure.Monitor.Core;
+using Xunit;
+
+namespace AzureMonitor.Tests
+{
+    /// <summary>
+    /// One test a job, through the program's own classes against the storage stand-in.
+    /// </summary>
+    public class JobTests
+    {
+        const string Cpu = @"\Processor(_Total)\% Processor Time";
+        const string Mem = @"\Memory\Available MBytes";
+
+        static List<AzureRole> Roles
+        {
+            get { return AzureMonInstanceContext.AzureApp.AppDeployment[0].Roles; }
+        }
+
+        [Fact]
+        public void ConnectLoadsRolesInstancesAndCounterSets()
+        {
+            string account = Storage.Connect("dep");
+            Storage.WriteInstance(account, "dep", "WebRole", "WebRole_IN_0", Cpu, Mem);
+            Storage.WriteInstance(account, "dep", "WebRole", "WebRole_IN_1", Cpu, Mem);
+            Storage.WriteInstance(account, "dep", "WorkerRole", "WorkerRole_IN_0", Mem);
+
+            AzureCommandMgr.LoadAzureDeploymentConfig();
+
+            Assert.Equal(new[] { "WebRole", "WorkerRole" }, Roles.Select(r => r.RoleName));
+            AzureRoleInstance[] instances = Roles.SelectMany(r => r.Instances).ToArray();
+            Assert.Equal(new[] { "WebRole_IN_0", "WebRole_IN_1", "WorkerRole_IN_0" }, instances.Select(i => i.RoleInstanceId));
+            Assert.Equal(new[] { "WebRole", "WebRole", "WorkerRole" }, instances.Select(i => i.RoleName));
+            Assert.All(instances, i => Assert.Equal("Application", i.AppName));
+            Assert.Equal(new[] { 0, 0, 1 }, instances.Select(i => i.CounterSetIndex.Single()));
+            Assert.Equal(new[] { Cpu, Mem }, AzureMonInstanceContext.ConfigCountersets.CtrSets[0].Counters.Select(c => c.ToString()));
+            Assert.Equal(new[] { Mem }, AzureMonInstanceContext.ConfigCountersets.CtrSets[1].Counters.Select(c => c.ToString()));
+            Assert.Equal(new[] { true, false }, instances[1].IsChecked);
+            Assert.Equal(new[] { false, true }, instances[2].IsChecked);
+        }
+
+        [Fact]
+        public void ConnectFailsWithWrongKeyOrUnknownDeployment()
+        {
+            string account = Storage.Connect("dep");
+            Storage.WriteInstance(account, "dep", "WebRole", "WebRole_IN_0", Cpu);
+            AzureAppConnectionConfig config = AzureMonInstanceContext.AzureApp.AppConnectionConfig;
+
+            config.AccountKey = Convert.ToBase64String(new byte[] { 1, 2, 3, 4 });
+            Assert.ThrowsAny<Exception>(() => AzureCommandMgr.LoadAzureDeploymentConfig());
+
+            config.AccountKey = Storage.Key;
+            config.AppDeploymentId = "other";
+            Assert.ThrowsAny<Exception>(() => AzureCommandMgr.LoadAzureDeploymentConfig());
+            Assert.Empty(Roles);
+        }
+
+        [Fact]
+        public void ReloadAddsOnlyNewRoles()
+        {
+            string account = Storage.Connect("dep");
+            Storage.WriteInstance(account, "dep", "WebRole", "WebRole_IN_0", Cpu);
+            AzureCommandMgr.LoadAzureDeploymentConfig();
+            Storage.WriteInstance(account, "dep", "WebRole", "WebRole_IN_1", Cpu);
+            Storage.WriteInstance(account, "dep", "WorkerRole", "WorkerRole_IN_0", Cpu);
+
+            AzureCommandMgr.ReloadAzureDeploymentConfig();
+
+            Assert.Equal(new[] { "WebRole", "WorkerRole" }, Roles.Select(r => r.RoleName));
+            Assert.Equal(new[] { "WebRole_IN_0" }, Roles[0].Instances.Select(i => i.RoleInstanceId));
+            Assert.Equal(new[] { "WorkerRole_IN_0" }, Roles[1].Instances.Select(i => i.RoleInstanceId));
+        }
+
+        [Fact]
+        public void ConfigureWritesTickedCounterSetsToEachInstance()
+        {
+            string account = Storage.Connect("dep");
+            Storage.WriteInstance(account, "dep", "WebRole", "WebRole_IN_0", Cpu);
+            Storage.WriteInstance(account, "dep", "WebRole", "WebRole_IN_1", Cpu);
+            AzureCommandMgr.LoadAzureDeploymentConfig();
+            int memSet = AzureMonInstanceContext.ConfigCountersets.AddCounterSet(new List<PerfCounter> { PerfCounter.GetCounterFromString(null, Mem) });
+            Roles[0].Instances[0].CounterSetIndex = new List<int> { 0, memSet };
+            Roles[0].Instances[1].CounterSetIndex = new List<int> { memSet };
+            AzureAppDeployment.MonitoringInterval = 30;
+            try
+            {
+                AzureMonInstanceContext.AzureApp.AppDeployment[0].ApplyModifiedConfig();
+            }
+            finally
+            {
+                AzureAppDeployment.MonitoringInterval = 5;
+            }
+
+            var written = Roles[0].Instances.Select(i => i.RoleInstanceDiagMgr.GetCurrentConfiguration().PerformanceCounters.DataSources).ToArray();
+            Assert.Equal(new[] { Cpu, Mem }, written[0].Select(c => c.CounterSpecifier));
+            Assert.Equal(new[] { Mem }, written[1].Select(c => c.CounterSpecifier));
+            Assert.All(written.SelectMany(w => w), c => Assert.Equal(TimeSpan.FromSeconds(30), c.SampleRate));
+        }
+
+        class RecordingObserver : PerfMonResultObserver
+        {
+            public readonly List<List<PerfDataRow>> Fetches = new List<List<PerfDataRow>>();
+
+            public override void UpdateData()
+            {
+                Fetches.Add(PerfResultDataSource.Instance.MonData.ToList());
+            }
+        }
+
+        [Fact]
+        public void MonitoringDeliversOneWholeMinutePerCall()
+        {
+            string account = Storage.Connect("dep");
+            DateTime older = Storage.MinutesAgo(2), newer = Storage.MinutesAgo(1);
+            Storage.WriteCounterRows(account, new[] { older }, new[] { "WebRole_IN_0", "WebRole_IN_1" }, 300, Cpu, Mem);
+            File.AppendAllLines(Path.Combine(Storage.Folder, account, "tables", "WADPerformanceCountersTable.txt"),
+                new[] { string.Join("\t", "0" + newer.Ticks, "x", newer.Ticks, "dep", "WebRole", "WebRole_IN_0", Cpu, "1") });
+            RecordingObserver observer = new RecordingObserver();
+            PerfResultDataSource.Instance.Subscribe(observer);
+            try
+            {
+                PerfResultDataSource.Instance.GetNext();
+                PerfResultDataSource.Instance.GetNext();
+            }
+            finally
+            {
+                PerfResultDataSource.Instance.UnSubscribe(observer);
+            }
+
+            Assert.Equal(2, observer.Fetches.Count);
+            Assert.Equal(1200, observer.Fetches[0].Select(r => r.RowKey).Distinct().Count());
+            Assert.All(observer.Fetches[0], r => Assert.Equal("0" + older.Ticks, r.PartitionKey));
+            Assert.Equal("x", observer.Fetches[1].Single().RowKey);
+        }
+
+        [Fact]
+        public void GraphPlotsOnlyThePickedCounterOfThePickedInstance()
+        {
+            string account = Storage.Connect("dep");
+            DateTime older = Storage.MinutesAgo(2);
+            Storage.WriteCounterRows(account, new[] { older, Storage.MinutesAgo(1) }, new[] { "WebRole_IN_0", "WebRole_IN_1" }, 3, Cpu, Mem);
+            GraphEntity graph = new GraphEntity();
+            PerfCounter picked = PerfCounter.GetCounterFromString(null, Cpu);
+            picked.MachineName = "WebRole_IN_1";
+            PerformanceData data = new PerformanceData(picked);
+            graph.GraphContext.Add(picked, new GraphSeries(data, null));
+
+            PerfResultDataSource.Instance.GetNext();
+
+            Assert.Equal(new[] { 0.0, 1.0, 2.0 }, data.Select(p => p.Value));
+            Assert.Equal(new[] { 0, 1, 2 }.Select(s => older.AddMilliseconds(10 * s)), data.Select(p => p.Time));
+        }
+
+        [Fact]
+        public void ExportWritesTheFirstFetchToOneFilePerInstance()
+        {
+            string account = Storage.Connect("dep");
+            Storage.WriteCounterRows(account, new[] { Storage.MinutesAgo(2), Storage.MinutesAgo(1) }, new[] { "WebRole_IN_0", "WebRole_IN_1" }, 2, Cpu, Mem);
+            string exportFile = Path.Combine(Storage.Folder, account, "export-");
+            AzureMonInstanceContext.ExportFileLocation = exportFile;
+            AzureMonInstanceContext.IsExportChecked = true;
+            try
+            {
+                PerfResultDataSource.Instance.GetNext();
+            }
+            finally
+            {
+                AzureMonInstanceContext.IsExportChecked = false;
+            }
+
+            foreach (string instance in new[] { "WebRole_IN_0", "WebRole_IN_1" })
+            {
+                string[] lines = File.ReadAllLines(exportFile + instance);
+                Assert.Equal(@"TimeStamp(GMT),\\" + instance + Cpu + @",\\" + instance + Mem + ",", lines[0]);
+                Assert.Equal(3, lines.Length);
+                Assert.EndsWith("," + 1.0 + "," + 1.1 + ",", lines[2]);
+            }
+        }
+
+        [Fact]
+        public void WorldClockGivesCurrentUtcTime()
+        {
+            DateTime before = DateTime.UtcNow.AddSeconds(-1);
+
+            DateTime gmt = WebTimeClient.GetCurrentGMT();
+
+            // Parsed from the page, not the fallback clock, which would be a UTC DateTime.
+            Assert.Equal(DateTimeKind.Unspecified, gmt.Kind);
+            Assert.InRange(gmt, before, DateTime.UtcNow);
+        }
+
+        [Fact]
+        public void NtpGivesTheServersTransmitTimeInLocalTime()
+        {
+            DateTime sent = new DateTime(2026, 3, 4, 5, 6, 7, 500);
+            using (UdpClient responder = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                Thread thread = new Thread(() =>
+                {
+                    IPEndPoint client = null;
+                    responder.Receive(ref client);
+                    byte[] reply = new byte[48];
+                    uint seconds = (uint)(sent - new DateTime(1900, 1, 1)).TotalSeconds;
+                    BitConverter.GetBytes(seconds).Reverse().ToArray().CopyTo(reply, 40);
+                    BitConverter.GetBytes(0x80000000u).Reverse().ToArray().CopyTo(reply, 44);
+                    responder.Send(reply, reply.Length, client);
+                });
+                thread.Start();
+
+                DateTime time = NtpClient.GetNetworkTime((IPEndPoint)responder.Client.LocalEndPoint);
+
+                thread.Join();
+                Assert.Equal(sent + TimeZone.CurrentTimeZone.GetUtcOffset(sent), time);
+            }
+        }
+    }
+}
