@@ -33,6 +33,9 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.CommandLib
             // the local list.
             if (Roles.Count() > 0)
             {
+                // The roles of an earlier load are replaced, so connecting again lists each role
+                // once.
+                AzureMonInstanceContext.AzureApp.AppDeployment[0].Roles.Clear();
                 foreach (string role in Roles)
                 {
                     AzureRole r = new AzureRole(role);
@@ -59,9 +62,8 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.CommandLib
                     AzureMonInstanceContext.AzureApp.AppDeployment[0].Roles.Add(r);
                 }
 
-                // This pass runs over every role in the first deployment, including roles that
-                // were already there before this load, so each of their instances gets another
-                // full set of IsChecked flags appended.
+                // This pass runs over every role in the first deployment, giving each instance
+                // one full set of IsChecked flags.
                 foreach (var role in AzureMonInstanceContext.AzureApp.AppDeployment[0].Roles)
                 {
                     foreach(var inst in role.Instances)
@@ -117,17 +119,35 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.CommandLib
                 // New role added case
                 else if (checkRoleDeleted.Count()==0)
                 {
-                    // Instances of a newly found role get no AppName, RoleName, counterset index
-                    // or IsChecked flags here, unlike those built by LoadAzureDeploymentConfig.
+                    // Instances of a newly found role get AppName, RoleName and counterset index
+                    // as LoadAzureDeploymentConfig gives them; their IsChecked flags follow below.
                     AzureRole rnw = new AzureRole(role);
                     IEnumerable<string> Instances = ddm.GetRoleInstanceIdsForRole(role);
                     foreach (string instance in Instances)
                     {
-                        rnw.Instances.Add(new AzureRoleInstance(instance, ddm.GetRoleInstanceDiagnosticManager(role, instance)));
+                        var rdm = ddm.GetRoleInstanceDiagnosticManager(role, instance);
+                        AzureRoleInstance ri = new AzureRoleInstance(instance, rdm);
+                        ri.AppName = "Application";
+                        ri.RoleName = role;
+                        ri.CounterSetIndex.Add(AzureMonInstanceContext.ConfigCountersets.GetCountersetIndex(rdm.GetCurrentConfiguration().PerformanceCounters.DataSources));
+                        rnw.Instances.Add(ri);
                     }
                     AzureMonInstanceContext.AzureApp.AppDeployment[0].Roles.Add(rnw);
                 }
                 
+            }
+
+            // Every instance gets the flags it lacks, one per counterset in key order, so new
+            // instances and countersets added for them line up with the grid's columns.
+            foreach (var rl in AzureMonInstanceContext.AzureApp.AppDeployment[0].Roles)
+            {
+                foreach (var inst in rl.Instances)
+                {
+                    foreach (int i in AzureMonInstanceContext.ConfigCountersets.CtrSets.Keys.Skip(inst.IsChecked.Count))
+                    {
+                        inst.IsChecked.Add(inst.CounterSetIndex.Contains(i));
+                    }
+                }
             }
         }
 

@@ -47,6 +47,11 @@ namespace AzureMonitor.Tests
             Assert.Equal(new[] { Mem }, AzureMonInstanceContext.ConfigCountersets.CtrSets[1].Counters.Select(c => c.ToString()));
             Assert.Equal(new[] { true, false }, instances[1].IsChecked);
             Assert.Equal(new[] { false, true }, instances[2].IsChecked);
+
+            // Connecting again lists each role once, with one flag a counter set.
+            AzureCommandMgr.LoadAzureDeploymentConfig();
+            Assert.Equal(new[] { "WebRole", "WorkerRole" }, Roles.Select(r => r.RoleName));
+            Assert.Equal(new[] { false, true }, Roles[1].Instances[0].IsChecked);
         }
 
         [Fact]
@@ -72,13 +77,17 @@ namespace AzureMonitor.Tests
             Storage.WriteInstance(account, "dep", "WebRole", "WebRole_IN_0", Cpu);
             AzureCommandMgr.LoadAzureDeploymentConfig();
             Storage.WriteInstance(account, "dep", "WebRole", "WebRole_IN_1", Cpu);
-            Storage.WriteInstance(account, "dep", "WorkerRole", "WorkerRole_IN_0", Cpu);
+            Storage.WriteInstance(account, "dep", "WorkerRole", "WorkerRole_IN_0", Mem);
 
             AzureCommandMgr.ReloadAzureDeploymentConfig();
 
             Assert.Equal(new[] { "WebRole", "WorkerRole" }, Roles.Select(r => r.RoleName));
             Assert.Equal(new[] { "WebRole_IN_0" }, Roles[0].Instances.Select(i => i.RoleInstanceId));
-            Assert.Equal(new[] { "WorkerRole_IN_0" }, Roles[1].Instances.Select(i => i.RoleInstanceId));
+            AzureRoleInstance added = Roles[1].Instances.Single();
+            Assert.Equal(new[] { "WorkerRole_IN_0", "WorkerRole", "Application" }, new[] { added.RoleInstanceId, added.RoleName, added.AppName });
+            Assert.Equal(new[] { 1 }, added.CounterSetIndex);
+            Assert.Equal(new[] { false, true }, added.IsChecked);
+            Assert.Equal(new[] { true, false }, Roles[0].Instances[0].IsChecked);
         }
 
         [Fact]
