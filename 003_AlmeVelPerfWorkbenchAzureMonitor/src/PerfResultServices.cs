@@ -103,6 +103,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib
     public class PerfResultDataSource : PerfResultService
     {
         private PerfDataContext _PerfDataContext;
+        private string tableBaseAddress;
         /// <summary>
         /// Gets or sets time to be used for fetching data from table.
         /// </summary>
@@ -118,14 +119,16 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib
         /// </summary>
         public static PerfResultDataSource Instance
         {
-            // Created on first use (at Connect) with no locking; the constructor reads account
-            // settings from the configured application context. The CSV exporter is subscribed
-            // here, so it hears the first fetch.
+            // Created on first use (at Connect) with no locking, and again when a later Connect
+            // names another storage account; the constructor reads account settings from the
+            // configured application context. The CSV exporter is subscribed here, so it hears
+            // the first fetch.
             get
             {
-                if (null == instance)
+                if (null == instance || instance.tableBaseAddress != AlmeVel.PerfWorkbench.Azure.Monitor.Core.AzureMonInstanceContext.AzureApp.AppConnectionConfig.TableBaseAddress)
                 {
                     instance = new PerfResultDataSource();
+                    IsIitialized = false;
                     instance.Subscribe(result.CSVExport.ExportCSV);
                 }
                 return instance;
@@ -156,7 +159,8 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib
         private PerfResultDataSource()
         {
             StorageCredentials cred = new StorageCredentialsAccountAndKey(AlmeVel.PerfWorkbench.Azure.Monitor.Core.AzureMonInstanceContext.AzureApp.AppConnectionConfig.AccountName, AlmeVel.PerfWorkbench.Azure.Monitor.Core.AzureMonInstanceContext.AzureApp.AppConnectionConfig.AccountKey);
-            _PerfDataContext = new PerfDataContext(AlmeVel.PerfWorkbench.Azure.Monitor.Core.AzureMonInstanceContext.AzureApp.AppConnectionConfig.TableBaseAddress, cred);
+            tableBaseAddress = AlmeVel.PerfWorkbench.Azure.Monitor.Core.AzureMonInstanceContext.AzureApp.AppConnectionConfig.TableBaseAddress;
+            _PerfDataContext = new PerfDataContext(tableBaseAddress, cred);
         }
 
         /// <summary>
@@ -252,32 +256,42 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib
 
                 if (resultSet.Count()>0)
                 {
-                    // Setting MonData calls Notify, so observers read the rows here, before
-                    // resultSet is cleared; MonData and resultSet are then the same list, and the
-                    // Clear also empties MonData.
-                    MonData = resultSet;
+                    // Setting MonData calls Notify, so observers read the rows here; MonData is a
+                    // copy, so clearing resultSet leaves it whole.
+                    MonData = new List<PerfDataRow>(resultSet);
                     resultSet.Clear();
                     result.CSVExport.ExportNow();
                 }
                 else
                 {
+                    // A minute with no rows is asked for again next time, unless a later minute
+                    // already has rows: then this one never fills and is skipped.
+                    latestPartitionKey = GetLatestPartitionKey(TimeSpan.FromMinutes(1), 10);
+                    if (null != latestPartitionKey && long.Parse(latestPartitionKey.Substring(1)) >= startTime.Ticks)
+                    {
+                        startTime = startTime.AddMinutes(1);
+                    }
                     return null;
                 }
             }
             catch (DataServiceQueryException dsqe)
             {
+                resultSet.Clear();
+                return null;
             }
             catch (DataServiceRequestException dsre)
             {
+                resultSet.Clear();
+                return null;
             }
             catch (DataServiceClientException dsce)
             {
-
+                resultSet.Clear();
+                return null;
             }
 
-            // The minute moves on even when a data-service exception was caught, so a failed
-            // minute is skipped, not retried; when no rows came back the method returns earlier
-            // and the same minute is asked for again next time.
+            // The minute moves on only once its rows were read; after a data-service exception
+            // the method returns earlier and the same minute is asked for again next time.
             startTime = startTime.AddMinutes(1);
             return MonData;
         }
@@ -529,15 +543,17 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib
         {
             string url = "http://www.timeanddate.com/worldclock";
             HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(url);
-            HttpWebResponse response = (HttpWebResponse)req.GetResponse();
-            StreamReader sr = new StreamReader(response.GetResponseStream());
-            string results = sr.ReadToEnd();
-            sr.Close();
+            string results;
+            using (HttpWebResponse response = (HttpWebResponse)req.GetResponse())
+            using (StreamReader sr = new StreamReader(response.GetResponseStream()))
+            {
+                results = sr.ReadToEnd();
+            }
 
             string pattern = "<strong.*id=ctu>(?<time>.*)</strong>";
 
-            // Regex that matches on the time
-            string time = Regex.Matches(results, pattern, RegexOptions.IgnoreCase)[0].Groups["time"].Value;
+            // Regex that matches on the time; a page without it gives "", which fails to parse
+            string time = Regex.Match(results, pattern, RegexOptions.IgnoreCase).Groups["time"].Value;
             DateTime CurrentTime;
 
             try
@@ -582,17 +598,21 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib
             // setting the Leap Indicator, Version Number and Mode values
             ntpData[0] = 0x1B; // LI = 0 (no warning), VN = 3, Mode = 3 (client)
 
-            // Create a UDP socket, create endpoint and connect to it
-            System.Net.Sockets.Socket socket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
-            socket.Connect(ep);
-
             int i;
-            // zero out other bytes
-            for (i = 1; i < 48; i++)
-                ntpData[i] = 0;
+            // Create a UDP socket, create endpoint and connect to it
+            using (System.Net.Sockets.Socket socket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp))
+            {
+                socket.Connect(ep);
+                // A lost reply ends the wait with a SocketException instead of blocking forever.
+                socket.ReceiveTimeout = 3000;
 
-            socket.Send(ntpData);
-            socket.Receive(ntpData);
+                // zero out other bytes
+                for (i = 1; i < 48; i++)
+                    ntpData[i] = 0;
+
+                socket.Send(ntpData);
+                socket.Receive(ntpData);
+            }
 
             // Offset to get to the "Transmit Timestamp" field (time at which the reply 
             // departed the server for the client, in 64-bit timestamp format."
@@ -615,8 +635,6 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib
             // The fraction is turned into milliseconds by scaling over 2^32; for example a
             // fraction of 0x80000000 gives 500 ms.
             ulong milliseconds = (intpart * 1000 + (fractpart * 1000) / 0x100000000L);
-
-            socket.Close();
 
             // **UTC** time
             var time = TimeSpan.FromTicks((long)milliseconds * TimeSpan.TicksPerMillisecond);

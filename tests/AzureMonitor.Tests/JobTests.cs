@@ -129,16 +129,19 @@ namespace AzureMonitor.Tests
         [Fact]
         public void MonitoringDeliversOneWholeMinutePerCall()
         {
+            string other = Storage.Connect("dep");
+            Storage.WriteCounterRows(other, new[] { Storage.MinutesAgo(2), Storage.MinutesAgo(1) }, new[] { "Other_IN_0" }, 1, Cpu);
             string account = Storage.Connect("dep");
-            DateTime older = Storage.MinutesAgo(2), newer = Storage.MinutesAgo(1);
+            DateTime older = Storage.MinutesAgo(3), newer = Storage.MinutesAgo(2), later = Storage.MinutesAgo(0);
+            string table = Path.Combine(Storage.Folder, account, "tables", "WADPerformanceCountersTable.txt");
             Storage.WriteCounterRows(account, new[] { older }, new[] { "WebRole_IN_0", "WebRole_IN_1" }, 300, Cpu, Mem);
-            File.AppendAllLines(Path.Combine(Storage.Folder, account, "tables", "WADPerformanceCountersTable.txt"),
-                new[] { string.Join("\t", "0" + newer.Ticks, "x", newer.Ticks, "dep", "WebRole", "WebRole_IN_0", Cpu, "1") });
+            File.AppendAllLines(table, new[] { string.Join("\t", "0" + newer.Ticks, "x", newer.Ticks, "dep", "WebRole", "WebRole_IN_0", Cpu, "1") });
             RecordingObserver observer = new RecordingObserver();
             PerfResultDataSource.Instance.Subscribe(observer);
+            IEnumerable<PerfDataRow> first;
             try
             {
-                PerfResultDataSource.Instance.GetNext();
+                first = PerfResultDataSource.Instance.GetNext();
                 PerfResultDataSource.Instance.GetNext();
             }
             finally
@@ -149,7 +152,18 @@ namespace AzureMonitor.Tests
             Assert.Equal(2, observer.Fetches.Count);
             Assert.Equal(1200, observer.Fetches[0].Select(r => r.RowKey).Distinct().Count());
             Assert.All(observer.Fetches[0], r => Assert.Equal("0" + older.Ticks, r.PartitionKey));
+            Assert.Equal(observer.Fetches[0], first);
             Assert.Equal("x", observer.Fetches[1].Single().RowKey);
+
+            // A minute with no rows is asked for again until a later minute has rows, then passed over.
+            Assert.Null(PerfResultDataSource.Instance.GetNext());
+            File.AppendAllLines(table, new[] { string.Join("\t", "0" + later.Ticks, "y", later.Ticks, "dep", "WebRole", "WebRole_IN_0", Cpu, "2") });
+            Assert.Null(PerfResultDataSource.Instance.GetNext());
+            Assert.Equal("y", PerfResultDataSource.Instance.GetNext().Single().RowKey);
+
+            // Connecting to another storage account reads that account's table.
+            AzureMonInstanceContext.AzureApp.AppConnectionConfig.AccountName = other;
+            Assert.Equal("Other_IN_0", PerfResultDataSource.Instance.GetNext().Single().RoleInstance);
         }
 
         [Fact]
@@ -174,7 +188,12 @@ namespace AzureMonitor.Tests
         public void ExportWritesTheFirstFetchToOneFilePerInstance()
         {
             string account = Storage.Connect("dep");
-            Storage.WriteCounterRows(account, new[] { Storage.MinutesAgo(2), Storage.MinutesAgo(1) }, new[] { "WebRole_IN_0", "WebRole_IN_1" }, 2, Cpu, Mem);
+            DateTime older = Storage.MinutesAgo(2);
+            Storage.WriteCounterRows(account, new[] { older, Storage.MinutesAgo(1) }, new[] { "WebRole_IN_0", "WebRole_IN_1" }, 2, Cpu, Mem);
+            // WebRole_IN_2's first sample lacks its second counter.
+            long t0 = older.Ticks, t1 = older.Ticks + TimeSpan.TicksPerSecond / 100;
+            Func<long, int, string, string> row = (ticks, c, value) => string.Join("\t", "0" + t0, ticks.ToString("D19") + "___WebRole_IN_2___" + c, ticks, "dep", "WebRole", "WebRole_IN_2", new[] { Cpu, Mem }[c], value);
+            File.AppendAllLines(Path.Combine(Storage.Folder, account, "tables", "WADPerformanceCountersTable.txt"), new[] { row(t0, 0, "5"), row(t1, 0, "6"), row(t1, 1, "7") });
             string exportFile = Path.Combine(Storage.Folder, account, "export-");
             AzureMonInstanceContext.ExportFileLocation = exportFile;
             AzureMonInstanceContext.IsExportChecked = true;
@@ -194,6 +213,8 @@ namespace AzureMonitor.Tests
                 Assert.Equal(3, lines.Length);
                 Assert.EndsWith("," + 1.0 + "," + 1.1 + ",", lines[2]);
             }
+            // The row cut short by the next timestamp is dropped, and the next one is whole.
+            Assert.EndsWith(",6,7,", File.ReadAllLines(exportFile + "WebRole_IN_2").Last());
         }
 
         [Fact]
@@ -206,6 +227,33 @@ namespace AzureMonitor.Tests
             // Parsed from the page, not the fallback clock, which would be a UTC DateTime.
             Assert.Equal(DateTimeKind.Unspecified, gmt.Kind);
             Assert.InRange(gmt, before, DateTime.UtcNow);
+
+            // A page without the time gives the machine's UTC clock.
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            TcpListener page = new TcpListener(IPAddress.Loopback, 0);
+            page.Start();
+            Thread thread = new Thread(() =>
+            {
+                using (TcpClient client = page.AcceptTcpClient())
+                using (NetworkStream stream = client.GetStream())
+                {
+                    stream.Read(new byte[4096], 0, 4096);
+                    byte[] reply = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 13\r\nConnection: close\r\n\r\n<html></html>");
+                    stream.Write(reply, 0, reply.Length);
+                }
+            });
+            thread.Start();
+            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)page.LocalEndpoint).Port);
+            try
+            {
+                Assert.Equal(DateTimeKind.Utc, WebTimeClient.GetCurrentGMT().Kind);
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+                thread.Join();
+                page.Stop();
+            }
         }
 
         [Fact]

@@ -90,7 +90,7 @@ namespace AzureMonitor.Tests
         }
 
         /// <summary>
-        /// The whole minute before the current one, minus the given number of minutes.
+        /// The current whole minute, minus the given number of minutes.
         /// </summary>
         public static DateTime MinutesAgo(int minutes)
         {

@@ -151,10 +151,23 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib.result
                 }
             }
 
+            if (!IsTimeSame)
+            {
+                // A new timestamp began before the last one's row was complete: that row is
+                // dropped and this timestamp's row starts here.
+                DataRowValues.Clear();
+                IsTimeSame = true;
+            }
+
             if(IsTimeSame)
             {
                 try
                 {
+                    // A counter missing before this one leaves its column empty.
+                    while (DataRowValues.Count < j)
+                    {
+                        DataRowValues.Add(new TimeValue(row.EventTickCount, ""));
+                    }
                     DataRowValues.Insert(j, new TimeValue(row.EventTickCount, row.CounterValue.ToString()));
                 }
                 catch (Exception ex)
