@@ -108,6 +108,7 @@ namespace StorageStandIn
                 reply.Headers["Content-Type"] = reply.ContentType;
                 reply.Headers["Content-Length"] = content.Length.ToString();
                 reply.Headers["Connection"] = "close";
+                reply.Headers["Proxy-Connection"] = "close";
                 foreach (KeyValuePair<string, string> header in reply.Headers)
                 {
                     response.Append(header.Key + ": " + header.Value + "\r\n");
