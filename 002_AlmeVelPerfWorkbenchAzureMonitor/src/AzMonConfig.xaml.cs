@@ -25,6 +25,10 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
         public IList<PerfCounter> modifiedCounters = new List<PerfCounter>();
 
         public IList<CounterSet> newCounterSetList = new List<CounterSet>();
+        /// <summary>
+        /// Each set whose counters were edited here, with the counters it had before.
+        /// </summary>
+        Dictionary<CounterSet, IList<PerfCounter>> originalCounters = new Dictionary<CounterSet, IList<PerfCounter>>();
         bool isModified = false;
 
         public AzMonConfig()
@@ -183,6 +187,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
             // Max() is read again after the Index is assigned; both give the same value because
             // nothing has been added yet.
             AzureMonInstanceContext.ConfigCountersets.CtrSets.Add(AzureMonInstanceContext.ConfigCountersets.CtrSets.Keys.Max() + 1, newCounterSet);
+            newCounterSetList.Add(newCounterSet);
             foreach (AzureRole roleIure in AzureMonInstanceContext.AzureApp.AppDeployment.ElementAt(0).Roles)
             {
                 foreach (AzureRoleInstance roleInstance in roleIure.Instances)
@@ -262,6 +267,36 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
             this.Close();
         }
 
+        /// <summary>
+        /// Any close without Save, including the title-bar button, undoes what this window changed
+        /// in the shared configuration: edited counters, added counter sets and ticked flags.
+        /// </summary>
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            if (!IsOK)
+            {
+                foreach (KeyValuePair<CounterSet, IList<PerfCounter>> edited in originalCounters)
+                {
+                    edited.Key.Counters = edited.Value;
+                }
+                foreach (CounterSet added in newCounterSetList)
+                {
+                    AzureMonInstanceContext.ConfigCountersets.CtrSets.Remove(added.Index);
+                }
+                foreach (AzureRole role in AzureMonInstanceContext.AzureApp.AppDeployment.ElementAt(0).Roles)
+                {
+                    foreach (AzureRoleInstance roleInstance in role.Instances)
+                    {
+                        roleInstance.IsChecked.RemoveRange(roleInstance.IsChecked.Count - newCounterSetList.Count, newCounterSetList.Count);
+                        for (int i = 0; i < roleInstance.IsChecked.Count; i++)
+                        {
+                            roleInstance.IsChecked[i] = roleInstance.CounterSetIndex.Contains(i);
+                        }
+                    }
+                }
+            }
+        }
+
 
 
         /// <summary>
@@ -277,6 +312,10 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
             if (configCounters.IsOK)
             {                
                 isModified = true;
+                if (!originalCounters.ContainsKey((CounterSet)img.Tag))
+                {
+                    originalCounters.Add((CounterSet)img.Tag, ((CounterSet)img.Tag).Counters);
+                }
                 ((CounterSet)img.Tag).Counters = configCounters.SelectedCounters;
             }
         }

@@ -24,6 +24,8 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
         public AzureConnectDialog()
         {
             InitializeComponent();
+            // A dialog closed without a valid Connect, by any means, reports false.
+            IsOK = false;
         }
 
         /// <summary>
@@ -32,8 +34,6 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
         /// </summary>
         private void btnConnect_Click(object sender, RoutedEventArgs e)
         {
-            IsOK = true;
-
             if (string.IsNullOrEmpty(txtAccountName.Text) || string.IsNullOrEmpty(txtAccountKey.Text) || string.IsNullOrEmpty(txtDeploymentID.Text))
             {
                 MessageBox.Show("Specify All Required Fields");
@@ -44,7 +44,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
                 AzureMonInstanceContext.AzureApp.AppConnectionConfig.AccountKey = txtAccountKey.Text.Trim();
                 AzureMonInstanceContext.AzureApp.AppConnectionConfig.AppDeploymentId = txtDeploymentID.Text.Trim();
                 
-                
+                IsOK = true;
                 this.Close();
             }
         }

@@ -41,17 +41,17 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
 
         private void Grid_Loaded(object sender, RoutedEventArgs e)
         {
-            CheckBox cb = new CheckBox();
-            cb.IsChecked = true;
+            FrameworkElementFactory cb = new FrameworkElementFactory(typeof(CheckBox));
+            cb.SetValue(CheckBox.IsCheckedProperty, true);
 
-            StackPanel sp = new StackPanel();
-            sp.Orientation = Orientation.Horizontal;
-            // The CheckBox and StackPanel are stored as resources under the keys 1 and 2. They are
-            // not the visual tree of the template.
-            sp.Resources.Add(1, cb);
+            FrameworkElementFactory sp = new FrameworkElementFactory(typeof(StackPanel));
+            sp.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            // The StackPanel holding the CheckBox is the template's visual tree, so each cell
+            // shows a check box.
+            sp.AppendChild(cb);
 
             DataTemplate cellTemplate = new DataTemplate();
-            cellTemplate.Resources.Add(2, sp);
+            cellTemplate.VisualTree = sp;
 
             // Adds one column per counter set, and all the columns share the same cell template.
             foreach (int CtrSetKey in AzureMonInstanceContext.ConfigCountersets.CtrSets.Keys)

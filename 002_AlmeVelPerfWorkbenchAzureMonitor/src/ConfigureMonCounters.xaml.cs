@@ -121,7 +121,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
             dlg.DefaultExt = ".csv";
             // Uses the same filter string as export, so import and export show the same file
             // types.
-            dlg.Filter = "Counter File (*.csv, *.ctr)|*.csv, *.ctr | All Files | *.*";
+            dlg.Filter = "Counter File (*.csv, *.ctr)|*.csv;*.ctr|All Files|*.*";
             // Display OpenFileDialog by calling ShowDialog method 
             Nullable<bool> result = dlg.ShowDialog();
 
@@ -130,25 +130,26 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
             {
                 // Open document 
                 string filename = dlg.FileName;
-                StreamReader sr = new StreamReader(filename);
-                string readline = sr.ReadLine();
-
-                // Reading stops at the first empty line, so anything after a blank line in the
-                // file is ignored.
-                while (!String.IsNullOrEmpty(readline))
+                // The reader is closed even when a line fails to parse.
+                using (StreamReader sr = new StreamReader(filename))
                 {
-                    // Drops the quotes that export writes around each counter.
-                    PerfCounter pc = PerfCounter.GetCounterFromString(null, readline.Trim('"'));
-                    // Contains relies on PerfCounter equality to skip counters that are already in
-                    // the list.
-                    if (!SelectedCounters.Contains(pc))
-                    {
-                        SelectedCounters.Add(pc);
-                    }
-                    readline = sr.ReadLine();
-                }
+                    string readline = sr.ReadLine();
 
-                sr.Close();
+                    // Reading stops at the first empty line, so anything after a blank line in the
+                    // file is ignored.
+                    while (!String.IsNullOrEmpty(readline))
+                    {
+                        // Drops the quotes that export writes around each counter.
+                        PerfCounter pc = PerfCounter.GetCounterFromString(null, readline.Trim('"'));
+                        // Contains relies on PerfCounter equality to skip counters that are already
+                        // in the list.
+                        if (!SelectedCounters.Contains(pc))
+                        {
+                            SelectedCounters.Add(pc);
+                        }
+                        readline = sr.ReadLine();
+                    }
+                }
 
                 lstBoxSelectedCounters.Items.Refresh();
             }
@@ -161,7 +162,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
 
             // Set filter for file extension and default file extension 
             dlg.DefaultExt = ".csv";
-            dlg.Filter = "Counter File (*.csv, *.ctr)|*.csv, *.ctr | All Files | *.*";
+            dlg.Filter = "Counter File (*.csv, *.ctr)|*.csv;*.ctr|All Files|*.*";
             // Display SaveFileDialog by calling ShowDialog method 
 
             Nullable<bool> result = dlg.ShowDialog();

@@ -54,6 +54,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
 
         public GraphControl(GraphEntity paramGraphEntity)
         {
+            InitializeComponent();
             View = new GraphView();
             View.GraphEnt = paramGraphEntity;
         }

@@ -45,8 +45,10 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
                     lstBoxInstances.ItemsSource = ((AzureRole)(lstBoxRoles.SelectedItem)).Instances;
                 }
                 // Changing role drops the aggregated counters; the instance list is swapped only
-                // when a role is selected.
+                // when a role is selected. The plain list sends no change notice, so the list box
+                // is refreshed by hand.
                 this.counters.Clear();
+                lstBoxAvailableCntrs.Items.Refresh();
             }
 
             private void On_Load(Object sender, RoutedEventArgs e)
@@ -86,6 +88,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
                         }
                     }
                     lstBoxAvailableCntrs.ItemsSource = counters;
+                    lstBoxAvailableCntrs.Items.Refresh();
                 }
             }
 

@@ -114,7 +114,8 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonitor
         /// <summary>
         /// The dialog reports its result through the static AzureConnectDialog.IsOK. If loading the
         /// deployment fails, the user is told and IsConnected keeps its old value. graph is created
-        /// only after a successful load, and its constructor subscribes it to incoming results.
+        /// after the first successful load, and its constructor subscribes it to incoming results;
+        /// a later Connect keeps it, so its lines stay on the plotter and can still be removed.
         /// </summary>
         private void Connect_MouseDown(object sender, MouseButtonEventArgs e)
         {
@@ -141,12 +142,15 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonitor
                 return;
             }
 
-            graph = new GraphEntity();
+            if (null == graph)
+            {
+                graph = new GraphEntity();
+            }
         }
 
         /// <summary>
         /// Polls every 60 seconds. Refresh is also called once immediately so the first data does
-        /// not wait a full interval.
+        /// not wait a full interval. A timer from an earlier Start is stopped, so one timer polls.
         /// </summary>
         private void Start_MouseDown(object sender, MouseButtonEventArgs e)
         {
@@ -156,7 +160,10 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonitor
             }
             else
             {
-           
+                if (null != timer)
+                {
+                    timer.Stop();
+                }
                 timer = new DispatcherTimer();
                 timer.Tick += new EventHandler(Refresh);
                 timer.Interval = TimeSpan.FromSeconds(60);
