@@ -266,8 +266,10 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib
                 {
                     // A minute with no rows is asked for again next time, unless a later minute
                     // already has rows: then this one never fills and is skipped.
-                    latestPartitionKey = GetLatestPartitionKey(TimeSpan.FromMinutes(1), 10);
-                    if (null != latestPartitionKey && long.Parse(latestPartitionKey.Substring(1)) >= startTime.Ticks)
+                    var later = (DataServiceQuery<PerfDataRow>)(from c in _PerfDataContext.PerfDataTable
+                                where c.PartitionKey.CompareTo("0" + startTime.Ticks.ToString()) > 0
+                                select c).Take(1);
+                    if (later.Execute().Any())
                     {
                         startTime = startTime.AddMinutes(1);
                     }
