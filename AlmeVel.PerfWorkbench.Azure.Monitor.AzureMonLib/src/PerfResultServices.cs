@@ -128,7 +128,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib
                 if (null == instance || instance.tableBaseAddress != AlmeVel.PerfWorkbench.Azure.Monitor.Core.AzureMonInstanceContext.AzureApp.AppConnectionConfig.TableBaseAddress)
                 {
                     instance = new PerfResultDataSource();
-                    IsIitialized = false;
+                    IsInitialized = false;
                     instance.Subscribe(result.CSVExport.ExportCSV);
                 }
                 return instance;
@@ -141,7 +141,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib
         /// <returns>Perf data rows</returns>
         public delegate IEnumerable<PerfDataRow> AsyncMethodCaller();
 
-        public static bool IsIitialized = false;
+        public static bool IsInitialized = false;
         
         /// <summary>
         /// Holds complete result set.
@@ -188,7 +188,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib
         {
             string  latestPartitionKey;
 
-            if (!IsIitialized)
+            if (!IsInitialized)
             {        
                 // Looks back one minute first, doubling the window on each empty try, at most 10
                 // tries in all.
@@ -200,7 +200,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib
                 // The partition key is "0" followed by the tick count of a whole minute, so
                 // dropping the first character and parsing gives that minute as a DateTime.
                 startTime = new DateTime(long.Parse(latestPartitionKey.Substring(1)));
-                IsIitialized = true;
+                IsInitialized = true;
             }
 
 

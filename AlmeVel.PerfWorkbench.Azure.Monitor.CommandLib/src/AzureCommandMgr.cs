@@ -105,23 +105,23 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.CommandLib
             
             IEnumerable<string> rolesAll = ddm.GetRoleNames(); 
 
-            IEnumerable<AzureRole> checkRoleDeleted;
+            IEnumerable<AzureRole> matchingRoles;
             
             foreach(string role in rolesAll){
                // A role is matched to the local list by RoleName only; a role whose name is
                // already present is left unchanged, even if its instances have changed.
-               checkRoleDeleted = from rl in AzureMonInstanceContext.AzureApp.AppDeployment[0].Roles where (rl.RoleName == role) select rl;
-            if (checkRoleDeleted.Count() > 0)
+               matchingRoles = from rl in AzureMonInstanceContext.AzureApp.AppDeployment[0].Roles where (rl.RoleName == role) select rl;
+            if (matchingRoles.Count() > 0)
             
                 {
 
                 } 
                 // New role added case
-                else if (checkRoleDeleted.Count()==0)
+                else if (matchingRoles.Count()==0)
                 {
                     // Instances of a newly found role get AppName, RoleName and counterset index
                     // as LoadAzureDeploymentConfig gives them; their IsChecked flags follow below.
-                    AzureRole rnw = new AzureRole(role);
+                    AzureRole newRole = new AzureRole(role);
                     IEnumerable<string> Instances = ddm.GetRoleInstanceIdsForRole(role);
                     foreach (string instance in Instances)
                     {
@@ -130,9 +130,9 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.CommandLib
                         ri.AppName = "Application";
                         ri.RoleName = role;
                         ri.CounterSetIndex.Add(AzureMonInstanceContext.ConfigCountersets.GetCountersetIndex(rdm.GetCurrentConfiguration().PerformanceCounters.DataSources));
-                        rnw.Instances.Add(ri);
+                        newRole.Instances.Add(ri);
                     }
-                    AzureMonInstanceContext.AzureApp.AppDeployment[0].Roles.Add(rnw);
+                    AzureMonInstanceContext.AzureApp.AppDeployment[0].Roles.Add(newRole);
                 }
                 
             }

@@ -44,11 +44,11 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.Core
         {
             foreach (AzureRole role in this.Roles)
             {
-                var testRole = from r in role.Instances where r.RoleInstanceId.Equals(paramInstId) select r;
+                var matchingInstances = from r in role.Instances where r.RoleInstanceId.Equals(paramInstId) select r;
                 Int32 count = (from r in role.Instances where r.RoleInstanceId.Equals(paramInstId) select r).Count();
                 if (count == 1)
                 {
-                    return testRole.FirstOrDefault();
+                    return matchingInstances.FirstOrDefault();
                 }
             }
             return null;

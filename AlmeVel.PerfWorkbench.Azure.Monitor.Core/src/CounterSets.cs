@@ -39,9 +39,9 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.Core
             CtrSets = paramCtrSets;
         }
 
-        public Int32 AddCounterSet(IList<PerfCounter> paramAzPerfConf)
+        public Int32 AddCounterSet(IList<PerfCounter> paramCntrs)
         {
-            CounterSet cs = new CounterSet(paramAzPerfConf);
+            CounterSet cs = new CounterSet(paramCntrs);
             Int32 nextindex = NextAvailableIndex;
 
             cs.Name = "CounterSet - " + nextindex;

@@ -92,9 +92,9 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
                 // Checked and Unchecked both go to the set's SelectionChanged, so that method has
                 // to read the check box state itself to tell the two apart.
                 RoutedEventHandler checkSelHandler = new RoutedEventHandler(AzureMonInstanceContext.ConfigCountersets.CtrSets[counterSetKey].SelectionChanged);
-                RoutedEventHandler unChkSElHandler = new RoutedEventHandler(AzureMonInstanceContext.ConfigCountersets.CtrSets[counterSetKey].SelectionChanged);
+                RoutedEventHandler uncheckSelHandler = new RoutedEventHandler(AzureMonInstanceContext.ConfigCountersets.CtrSets[counterSetKey].SelectionChanged);
                 checkBoxFactory.AddHandler(CheckBox.CheckedEvent, checkSelHandler);
-                checkBoxFactory.AddHandler(CheckBox.UncheckedEvent, unChkSElHandler);
+                checkBoxFactory.AddHandler(CheckBox.UncheckedEvent, uncheckSelHandler);
                 DataTemplate _cellTemplate = new DataTemplate();
                 _cellTemplate.VisualTree = checkBoxFactory;
                 gridViewColumn.CellTemplate = _cellTemplate;
@@ -130,10 +130,10 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
         /// </summary>
         public FrameworkElementFactory GetColumnHeaderTemplate(CounterSet paramCntrSet)
         {
-            FrameworkElementFactory boarderFactory = new FrameworkElementFactory(typeof(StackPanel));
-            FrameworkElementFactory controlContainer = new FrameworkElementFactory(typeof(TextBlock));
-            FrameworkElementFactory tbControlContainer = new FrameworkElementFactory(typeof(ToolBar));
-            FrameworkElementFactory btnContrlContainer = new FrameworkElementFactory(typeof(Button));
+            FrameworkElementFactory stackPanelFactory = new FrameworkElementFactory(typeof(StackPanel));
+            FrameworkElementFactory textBlockFactory = new FrameworkElementFactory(typeof(TextBlock));
+            FrameworkElementFactory toolBarFactory = new FrameworkElementFactory(typeof(ToolBar));
+            FrameworkElementFactory buttonFactory = new FrameworkElementFactory(typeof(Button));
             FrameworkElementFactory imgFactory = new FrameworkElementFactory(typeof(Image));
             imgFactory.SetValue(Image.NameProperty, "imgEditCounters");
             ImageSourceConverter c = new ImageSourceConverter();
@@ -157,23 +157,23 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
             tagBinding.Source = paramCntrSet;
             imgFactory.SetBinding(Image.TagProperty, tagBinding);
 
-            btnContrlContainer.SetValue(Button.WidthProperty, 22.0);
-            btnContrlContainer.SetValue(Image.HeightProperty, 15.0);
+            buttonFactory.SetValue(Button.WidthProperty, 22.0);
+            buttonFactory.SetValue(Image.HeightProperty, 15.0);
 
-            tbControlContainer.SetValue(ToolBar.HeightProperty, 18.0);
-            tbControlContainer.SetValue(ToolBar.WidthProperty, 100.0);
-            tbControlContainer.SetValue(ToolBar.NameProperty, "AzureMonToolBar");
-            tbControlContainer.SetValue(ToolBar.MarginProperty, new Thickness(6, 2.5, 5, 0));
-            controlContainer.SetValue(TextBlock.TextProperty, "CounterSet - " + paramCntrSet.Index);
-            controlContainer.SetValue(TextBlock.NameProperty, "columnName");
-            controlContainer.SetValue(TextBlock.HeightProperty, 15.0);
-            controlContainer.SetValue(TextBlock.WidthProperty, 60.0);
+            toolBarFactory.SetValue(ToolBar.HeightProperty, 18.0);
+            toolBarFactory.SetValue(ToolBar.WidthProperty, 100.0);
+            toolBarFactory.SetValue(ToolBar.NameProperty, "AzureMonToolBar");
+            toolBarFactory.SetValue(ToolBar.MarginProperty, new Thickness(6, 2.5, 5, 0));
+            textBlockFactory.SetValue(TextBlock.TextProperty, "CounterSet - " + paramCntrSet.Index);
+            textBlockFactory.SetValue(TextBlock.NameProperty, "columnName");
+            textBlockFactory.SetValue(TextBlock.HeightProperty, 15.0);
+            textBlockFactory.SetValue(TextBlock.WidthProperty, 60.0);
 
-            btnContrlContainer.AppendChild(imgFactory);
-            tbControlContainer.AppendChild(btnContrlContainer);
-            boarderFactory.AppendChild(controlContainer);
-            boarderFactory.AppendChild(tbControlContainer);
-            return boarderFactory;
+            buttonFactory.AppendChild(imgFactory);
+            toolBarFactory.AppendChild(buttonFactory);
+            stackPanelFactory.AppendChild(textBlockFactory);
+            stackPanelFactory.AppendChild(toolBarFactory);
+            return stackPanelFactory;
         }
 
         /// <summary>
@@ -188,9 +188,9 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
             // nothing has been added yet.
             AzureMonInstanceContext.ConfigCountersets.CtrSets.Add(AzureMonInstanceContext.ConfigCountersets.CtrSets.Keys.Max() + 1, newCounterSet);
             newCounterSetList.Add(newCounterSet);
-            foreach (AzureRole roleIure in AzureMonInstanceContext.AzureApp.AppDeployment.ElementAt(0).Roles)
+            foreach (AzureRole role in AzureMonInstanceContext.AzureApp.AppDeployment.ElementAt(0).Roles)
             {
-                foreach (AzureRoleInstance roleInstance in roleIure.Instances)
+                foreach (AzureRoleInstance roleInstance in role.Instances)
                 {
                     roleInstance.IsChecked.Add(false);
                 }
@@ -205,9 +205,9 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
             checkBoxFactory.SetBinding(CheckBox.IsCheckedProperty, isCheckedBinding);
 
             RoutedEventHandler checkSelHandler = new RoutedEventHandler(AzureMonInstanceContext.ConfigCountersets.CtrSets[AzureMonInstanceContext.ConfigCountersets.CtrSets.Keys.Max()].SelectionChanged);
-            RoutedEventHandler unChkSElHandler = new RoutedEventHandler(AzureMonInstanceContext.ConfigCountersets.CtrSets[AzureMonInstanceContext.ConfigCountersets.CtrSets.Keys.Max()].SelectionChanged);
+            RoutedEventHandler uncheckSelHandler = new RoutedEventHandler(AzureMonInstanceContext.ConfigCountersets.CtrSets[AzureMonInstanceContext.ConfigCountersets.CtrSets.Keys.Max()].SelectionChanged);
             checkBoxFactory.AddHandler(CheckBox.CheckedEvent, checkSelHandler);
-            checkBoxFactory.AddHandler(CheckBox.UncheckedEvent, unChkSElHandler);
+            checkBoxFactory.AddHandler(CheckBox.UncheckedEvent, uncheckSelHandler);
             DataTemplate cellTemplate = new DataTemplate();
             cellTemplate.VisualTree = checkBoxFactory;
             gridViewColumn.CellTemplate = cellTemplate;

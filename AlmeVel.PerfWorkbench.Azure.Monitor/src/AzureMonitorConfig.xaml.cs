@@ -18,7 +18,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
         /// Builds a new flat list of every role instance in the first deployment on each read. The
         /// setter ignores the value it is given.
         /// </summary>
-        public List<AzureRoleInstance> Azapp
+        public List<AzureRoleInstance> RoleInstances
         {
             get
             {

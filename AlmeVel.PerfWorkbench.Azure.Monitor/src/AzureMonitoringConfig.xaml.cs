@@ -28,11 +28,11 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
                 grid.Name = "Name - " + i;
                 // This goes through the static property, so the rows build up each time the window
                 // is constructed.
-                ridData.Add(grid);
+                GridDataList.Add(grid);
             }
         }
 
-        public static List<GridData> ridData
+        public static List<GridData> GridDataList
         {
             get { return data; }
             set { data = value; }
@@ -64,7 +64,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
 
             // Sets the DataContext after the columns exist. The XAML ItemsSource binding then
             // picks up the rows.
-            DynColumns.DataContext = ridData;
+            DynColumns.DataContext = GridDataList;
 
         }
 

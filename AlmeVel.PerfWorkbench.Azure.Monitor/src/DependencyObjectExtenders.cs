@@ -33,9 +33,9 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
             return null;
         }
 
-        public static string Print(this DependencyObject str)
+        public static string Print(this DependencyObject obj)
         {
-            return str.ToString();
+            return obj.ToString();
         }
     }
 }

@@ -18,7 +18,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
         /// Static, and builds a new list from the first deployment on each read. The setter ignores
         /// the value it is given.
         /// </summary>
-        public static List<AzureRoleInstance> Azapp
+        public static List<AzureRoleInstance> RoleInstances
         {
             get
             {

@@ -45,7 +45,7 @@ namespace AzureMonitor.Tests
             // As at the program's start: no data source and nothing subscribed to it yet.
             typeof(PerfResultDataSource).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             ((List<PerfMonResultObserver>)typeof(PerfResultService).GetField("GraphEntityObservers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-            PerfResultDataSource.IsIitialized = false;
+            PerfResultDataSource.IsInitialized = false;
             return account;
         }
 

@@ -31,20 +31,20 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonitor
 
             for (int j = 0; j < c.Count - nmb; ++j)
             {
-                double category = 0;
+                double value = 0;
                 long dt = 0;
 
                 for (int i = j; i < j + number; ++i)
                 {
-                    category += c[i].Value;
+                    value += c[i].Value;
                     // Each tick count is divided before adding, so the sum stays within range.
                     // Integer division can leave the averaged time a few ticks early.
                     dt += c[i].Time.Ticks / number;
                 }
 
-                category /= number;
+                value /= number;
 
-                res.Add(new PerformanceInfo() { Time = new DateTime(dt), Value = category });
+                res.Add(new PerformanceInfo() { Time = new DateTime(dt), Value = value });
             }
 
             return res;

@@ -15,12 +15,12 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonitor
             get { return sampleTime; }
             set { sampleTime = value; }
         }
-        private double category;
+        private double sampleValue;
 
         public double Value
         {
-            get { return category; }
-            set { category = value; }
+            get { return sampleValue; }
+            set { sampleValue = value; }
         }
     }
 }

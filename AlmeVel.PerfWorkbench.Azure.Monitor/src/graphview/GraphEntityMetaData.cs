@@ -21,10 +21,10 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.graphview
 
         public GraphEntityMetaData() { }
 
-        public GraphEntityMetaData(string paramRoleName, string paramRoleInstame)
+        public GraphEntityMetaData(string paramRoleName, string paramRoleInstanceName)
         {
             this.RoleName = paramRoleName;
-            this.RoleInstanceName = paramRoleInstame;
+            this.RoleInstanceName = paramRoleInstanceName;
         }
     }
 }
