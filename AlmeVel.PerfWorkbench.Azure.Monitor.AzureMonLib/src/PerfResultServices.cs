@@ -276,17 +276,17 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib
                     return null;
                 }
             }
-            catch (DataServiceQueryException dsqe)
+            catch (DataServiceQueryException)
             {
                 resultSet.Clear();
                 return null;
             }
-            catch (DataServiceRequestException dsre)
+            catch (DataServiceRequestException)
             {
                 resultSet.Clear();
                 return null;
             }
-            catch (DataServiceClientException dsce)
+            catch (DataServiceClientException)
             {
                 resultSet.Clear();
                 return null;
@@ -339,7 +339,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib
 
                 // The query is passed as the async state, since it is needed again in the callback
                 // to call EndExecute.
-                IAsyncResult nextReult = nextQuery.BeginExecute(BeginExecuteSegmentedIsDone, nextQuery);
+                nextQuery.BeginExecute(BeginExecuteSegmentedIsDone, nextQuery);
             }
             else
             {
@@ -450,9 +450,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib
         {
             //subtract buffer of 1 mins
             long latestpartitionkeyvalue = long.Parse(parampartitionkey.Substring(1));
-            // 600000000 ticks is 60 seconds at 10,000,000 ticks per second, so the key moves back
-            // one minute.
-            latestpartitionkeyvalue = latestpartitionkeyvalue - 600000000;
+            latestpartitionkeyvalue = latestpartitionkeyvalue - TimeSpan.TicksPerMinute;
             string latestpartitionkey = "0" + latestpartitionkeyvalue;
 
             return latestpartitionkey;
@@ -563,7 +561,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib
                 CurrentTime = DateTime.Parse(time);
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // if parsing of time fails return current lower
                 // resolution time

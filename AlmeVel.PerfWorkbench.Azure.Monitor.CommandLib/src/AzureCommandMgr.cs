@@ -28,7 +28,6 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.CommandLib
                 throw;
             }
             IEnumerable<string> Roles = ddm.GetRoleNames();
-            bool Loaded = false;
             // A deployment that reports no roles is treated as an error and nothing is added to
             // the local list.
             if (Roles.Count() > 0)

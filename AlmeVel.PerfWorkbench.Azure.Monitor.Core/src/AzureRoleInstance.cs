@@ -64,7 +64,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.Core
         {
             this.RoleInstanceId = paramRoleInstanceId;
             this.RoleInstanceDiagMgr = paramDiagMgr;
-            var config = this.RoleInstanceDiagMgr.GetCurrentConfiguration();
+            this.RoleInstanceDiagMgr.GetCurrentConfiguration();
         }
 
         /// <summary>

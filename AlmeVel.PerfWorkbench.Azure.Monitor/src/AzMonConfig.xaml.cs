@@ -98,7 +98,6 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
                 DataTemplate _cellTemplate = new DataTemplate();
                 _cellTemplate.VisualTree = checkBoxFactory;
                 gridViewColumn.CellTemplate = _cellTemplate;
-                DataTemplate headerTemplate = (DataTemplate)this.FindResource("myHeaderTemplate");
 
                 // The header is built in code rather than taken from myHeaderTemplate so that each
                 // header's edit image can carry its own CounterSet in Tag.
@@ -143,7 +142,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
                 // still built and can still be clicked.
                 imgFactory.SetValue(Image.SourceProperty, c.ConvertFromString("icons\\globe_32.png"));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -211,7 +210,6 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
             DataTemplate cellTemplate = new DataTemplate();
             cellTemplate.VisualTree = checkBoxFactory;
             gridViewColumn.CellTemplate = cellTemplate;
-            DataTemplate headerTemplate = (DataTemplate)this.FindResource("myHeaderTemplate");
 
             FrameworkElementFactory gridViewHeader = GetColumnHeaderTemplate(AzureMonInstanceContext.ConfigCountersets.CtrSets[AzureMonInstanceContext.ConfigCountersets.CtrSets.Keys.Max()]);
             DataTemplate headertemplate = new DataTemplate();
@@ -234,7 +232,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
                     // Non-numeric input is swallowed and the previous interval is kept.
                     AzureAppDeployment.MonitoringInterval = int.Parse(this.cmbBoxInterval.Text.Trim());
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
             }

@@ -108,16 +108,13 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
                 // Selected items are copied first because removing from Items while enumerating
                 // SelectedItems would change the collection mid-loop.
                 List<PerfCounter> remove = new List<PerfCounter>();
-                PerfCounter tempCounter;
                 foreach (Object item in lstBoxGraphCntrs.SelectedItems)
                 {
-                    tempCounter = (PerfCounter)item;
-                    remove.Add(tempCounter);                    
+                    remove.Add((PerfCounter)item);
                 }
                 foreach (PerfCounter counter in remove)
                 {
-                    tempCounter = counter;
-                    lstBoxGraphCntrs.Items.Remove(tempCounter);
+                    lstBoxGraphCntrs.Items.Remove(counter);
                 }
             }
 

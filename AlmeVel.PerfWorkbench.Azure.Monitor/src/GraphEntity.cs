@@ -37,27 +37,18 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor
         /// </summary>
         public override void UpdateData()
         {
-            int nRows = 0;
-            int nLoggedRows = 0;
-            int nSubscription = 0;
-
-
             foreach (var each in PerfResultDataSource.Instance.MonData)
             {
-                nRows++;
-
                 foreach (var eachGraphView in this.GraphContext)
                 {
                     if (eachGraphView.Key.Equals(PerfCounter.GetCounterFromString(each.RoleInstance, each.CounterName)))
                     {
-                        nLoggedRows++;
                         var performanceInfo = new PerformanceInfo { Time = new DateTime(each.EventTickCount), Value = each.CounterValue };
                         eachGraphView.Value.PerfData.UpdateDataRow(performanceInfo);
                         break;
                    }
                 }
             }
-            nSubscription++;
         }
 
         ~GraphEntity()

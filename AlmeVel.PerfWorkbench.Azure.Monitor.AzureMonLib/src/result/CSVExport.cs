@@ -41,7 +41,6 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib.result
         {
             if (AzureMonInstanceContext.IsExportChecked)
             {
-                StringBuilder sb = new StringBuilder();
                 PerfDataRowComparer dataRowComparer = new PerfDataRowComparer();
                 // The comparer's GetHashCode ignores its argument, so every row falls into one
                 // bucket and Distinct relies on Equals alone.
@@ -170,7 +169,7 @@ namespace AlmeVel.PerfWorkbench.Azure.Monitor.AzureMonLib.result
                     }
                     DataRowValues.Insert(j, new TimeValue(row.EventTickCount, row.CounterValue.ToString()));
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
             }
