@@ -15,9 +15,9 @@ using Xunit;
 namespace AzureMonitor.Tests
 {
     /// <summary>
-    /// One test a job, through the program's own classes against the storage stand-in.
+    /// Each thing the program does, tested through its own classes against the storage stand-in.
     /// </summary>
-    public class JobTests
+    public class ProgramTests
     {
         const string Cpu = @"\Processor(_Total)\% Processor Time";
         const string Mem = @"\Memory\Available MBytes";
